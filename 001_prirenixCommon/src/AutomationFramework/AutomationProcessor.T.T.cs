@@ -158,10 +158,10 @@ namespace prirenix.Common.AutomationFramework
                 if (!HasInitialized && ShouldAutoInitialize())
                     StartInitializer();
 
-                // This relies on the enum ordering. Only statuses strictly after PendingReady and
+                // This relies on the enum ordering. Only statuses strictly after Configuring and
                 // before Completed are re-evaluated, so a created or finished processor is not
                 // pushed through ProcessStatus again.
-                if ((Status > AutomationStatuses.PendingReady) && (Status < AutomationStatuses.Completed))
+                if ((Status > AutomationStatuses.Configuring) && (Status < AutomationStatuses.Completed))
                     await ProcessStatus();
             }
         }

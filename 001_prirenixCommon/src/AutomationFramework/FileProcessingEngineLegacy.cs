@@ -23,7 +23,7 @@ namespace prirenix.Common.AutomationFramework
         protected FileProcessingEngineLegacy()
         {
             ClassLogger.Trace("{0} Entering AutomationEngine.cs Constructor (Status: {1}).", Name, Status);
-            Name = Program.AppName + " Automation Engine";
+            Name = AppInfo.AppName + " Automation Engine";
 
             ClassLogger.Debug("{0} Initializing JobQueue List.", Name);
             // The queue is created here so the ListChanged and PropertyChanged handlers are

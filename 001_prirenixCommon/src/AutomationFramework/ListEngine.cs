@@ -382,7 +382,7 @@ namespace prirenix.Common.AutomationFramework
                 job.CancelToken = CancelToken; // always pass down cancellation token.
                 // A job that has started initializing but not finished is not counted as not
                 // initialized, since its Status is no longer None.
-                if (!job.HasInitialized && job.Status == AutomationStatuses.None)
+                if (!job.HasInitialized && job.Status == AutomationStatuses.Created)
                     notInitialized.Add(job);
             }
 

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using NLog;
-using prirenix.Common.AutomationFramework.Engines;
-using prirenix.Common.AutomationFramework.Processors;
 
 namespace prirenix.Common.AutomationFramework.Examples {
     /// <summary>
