@@ -7,6 +7,7 @@ using prirenix.Common.LegacyOptions;
 using prirenix.Common.Logging;
 using prirenix.Common.Utilities;
 using NDesk.Options;
+using Mono.Options;
 
 namespace ImportRegFirstRun {
     /// <summary>
