@@ -5,6 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using NDesk.Options;
+using Mono.Options;
 using System.IO;
 using System.Linq;
 using prirenix.Utilities.Controls;
