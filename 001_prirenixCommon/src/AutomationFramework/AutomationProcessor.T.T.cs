@@ -264,7 +264,7 @@ namespace prirenix.Common.AutomationFramework
                             Name, processorResult.StatusMessage);
 
                     processorResult.StatusMessage =
-                        $"Failed: {Result.ReasonExistsFailed}";
+                        $"Failed: {processorResult.ResultProduct.ReasonExistsFailed}";
 
                     ClassLogger.Error("{0} {1}", Name, processorResult.StatusMessage);
 

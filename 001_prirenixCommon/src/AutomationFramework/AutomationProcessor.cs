@@ -177,6 +177,12 @@ namespace prirenix.Common.AutomationFramework
                     ClassLogger.Debug("{0} Status changing to: {1} (Previous status: {2}).", this.Name, value, this._status);
 
                     this.SetProperty(ref this._status, value);
+
+                    // A halted processor has finished, which releases anyone awaiting RunProcessorAsync.
+                    if (value == AutomationStatuses.Halted)
+                    {
+                        this.HasFinished = true;
+                    }
                 }
             }
         }
@@ -339,13 +345,13 @@ namespace prirenix.Common.AutomationFramework
         #region Events
         /// <summary>
         /// This handler drives the state engine, and it only reacts to the processor's own
-        /// properties. Once Halted is reached, every change is ignored, which stops the Status
-        /// chain. Being async void, its exceptions cannot be awaited by the setter that raised the
+        /// properties. Once Halted is reached, every change but HasFinished is ignored, which stops
+        /// the Status chain. Being async void, its exceptions cannot be awaited by the setter that raised the
         /// event.
         /// </summary>
         private async void AutomationProcessor_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (sender == (object)this && this.Status != AutomationStatuses.Halted)
+            if (sender == (object)this && (this.Status != AutomationStatuses.Halted || e.PropertyName == "HasFinished"))
             {
                 switch (e.PropertyName)
                 {
@@ -850,7 +856,7 @@ namespace prirenix.Common.AutomationFramework
                 return AutomationStatuses.Canceled;
             }
 
-            if (this.Status != AutomationStatuses.Ready & this.ValidateProcessorReady())
+            if (this.Status != AutomationStatuses.Ready || !this.ValidateProcessorReady())
             {
                 if (this.Status == AutomationStatuses.Ready)
                 {
