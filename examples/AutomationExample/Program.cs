@@ -50,6 +50,7 @@ namespace AutomationExample
 
             var status = await run;
             Console.WriteLine("{0} ended {1}. Result: {2}", engine.Name, status, engine.Result == null ? "none" : engine.Result.Product.FullName);
+            await WaitForCleanup(engine);
             return status;
         }
 
@@ -65,6 +66,7 @@ namespace AutomationExample
             Console.WriteLine("{0} ended {1} with {2} result products:", engine.Name, status, engine.Result == null ? 0 : engine.Result.Product.Count);
             foreach (var product in engine.Result == null ? new List<IAutomationProduct<FileInfo>>() : engine.Result.Product)
                 Console.WriteLine("  {0} (by {1})", product.Product.FullName, product.CreatorProcessor.Name);
+            await WaitForCleanup(engine);
             return status;
         }
 
@@ -81,6 +83,16 @@ namespace AutomationExample
                     Console.WriteLine("{0:HH:mm:ss} {1} Status: {2}", DateTime.Now, engine.Name, engine.Status);
                 }
             };
+        }
+
+        /// <summary>
+        /// RunProcessorAsync returns once the engine has finished, while its completion cleanup still
+        /// runs; the process waits for that cleanup, which ends with the progress at 100, before it exits.
+        /// </summary>
+        private static async Task WaitForCleanup(AutomationProcessor engine)
+        {
+            while (engine.Status == Statuses.Completed && engine.ProgressPercentage != 100)
+                await Task.Delay(100);
         }
 
         private static async Task WaitForStatus(AutomationProcessor engine, Statuses status)
