@@ -22,10 +22,6 @@ namespace prirenix.Common.AutomationFramework
         [field: NonSerialized]
         public event ListChangedEventHandler ListChanged;
 
-        public AutomationOptions()
-        {
-        }
-
         [OnDeserialized]
         private void OnDeserializedAutomationOptions(StreamingContext context)
         {

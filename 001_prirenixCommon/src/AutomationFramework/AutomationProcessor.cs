@@ -346,8 +346,8 @@ namespace prirenix.Common.AutomationFramework
         /// <summary>
         /// This handler drives the state engine, and it only reacts to the processor's own
         /// properties. Once Halted is reached, every change but HasFinished is ignored, which stops
-        /// the Status chain. Being async void, its exceptions cannot be awaited by the setter that raised the
-        /// event.
+        /// the Status chain. Being async void, its exceptions cannot be awaited by the setter that
+        /// raised the event.
         /// </summary>
         private async void AutomationProcessor_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {

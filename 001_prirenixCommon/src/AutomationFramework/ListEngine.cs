@@ -381,7 +381,7 @@ namespace prirenix.Common.AutomationFramework
                 // Every job receives the current token, even when no initialization is needed.
                 job.CancelToken = CancelToken; // always pass down cancellation token.
                 // A job that has started initializing but not finished is not counted as not
-                // initialized, since its Status is no longer None.
+                // initialized, since its Status is no longer Created.
                 if (!job.HasInitialized && job.Status == AutomationStatuses.Created)
                     notInitialized.Add(job);
             }
