@@ -102,7 +102,24 @@ namespace prirenix.Tests
             Assert.Equal(Statuses.Completed, await engine.RunProcessorAsync());
             Assert.Equal(files.Select(file => file.Product.FullName), engine.Result.Product.Select(item => item.Product.FullName));
         }
-    
+
+        [Fact]
+        public async Task TheListEngineStillBuildsTheQueueOfTheLatestSourceAfterABuildWasCanceled()
+        {
+            var engine = new GatedListEngine();
+            engine.Source = ListProduct<IAutomationProduct<FileInfo>>.GetAutomationListProduct(engine, new List<IAutomationProduct<FileInfo>> { NewFileProduct("a.txt") });
+            Assert.Equal(Statuses.Ready, await engine.RunInitalizerAsync());
+            var second = ListProduct<IAutomationProduct<FileInfo>>.GetAutomationListProduct(engine, new List<IAutomationProduct<FileInfo>> { NewFileProduct("b.txt"), NewFileProduct("c.txt") });
+            var latest = ListProduct<IAutomationProduct<FileInfo>>.GetAutomationListProduct(engine, new List<IAutomationProduct<FileInfo>> { NewFileProduct("d.txt"), NewFileProduct("e.txt"), NewFileProduct("f.txt") });
+
+            engine.Gate.Reset();
+            engine.Source = second;
+            engine.Source = latest;
+            engine.Gate.Set();
+
+            await WaitFor(() => engine.JobQueue.Count == 3);
+        }
+
         [Fact]
         public async Task TheLegacyEngineRunsItsJobsInOrderPassingEachResultOnAndEndsWithTheLastStatus()
         {
@@ -159,6 +176,32 @@ namespace prirenix.Tests
             Assert.True(processor.HasFinished);
         }
 
+        [Fact]
+        public async Task ACancellationThrownByTheWorkEndsCanceled()
+        {
+            var cancel = new CancellationTokenSource();
+            var processor = new StepProcessor("step", Statuses.Completed, waitsForCancel: true) { Source = NewFileProduct("one.txt"), CancelToken = cancel.Token };
+            await processor.RunInitalizerAsync();
+
+            var run = processor.RunProcessorAsync();
+            await WaitFor(() => processor.HasStartedProcessing);
+            cancel.Cancel();
+
+            Assert.Equal(Statuses.Canceled, await run);
+            await Task.Delay(1000);
+            Assert.Equal(Statuses.Canceled, processor.Status);
+        }
+
+        [Fact]
+        public void AnAutoRunProcessorTakesManualConfigurationOffButNeverOn()
+        {
+            var processor = new StepProcessor("step", Statuses.Completed) { AutoRun = true };
+
+            processor.AllowManualConfiguration = false;
+
+            Assert.Throws<InvalidOperationException>(() => processor.AllowManualConfiguration = true);
+        }
+
         /// <summary>
         /// Writes its Source's file again under the name plus "." and its own name, and reports the
         /// status it was given.
@@ -168,13 +211,15 @@ namespace prirenix.Tests
             private readonly Statuses _status;
             private readonly bool _createResultFile;
             private readonly bool _throws;
+            private readonly bool _waitsForCancel;
 
-            public StepProcessor(string name, Statuses status, bool requireSourceExists = false, bool createResultFile = true, bool throws = false)
+            public StepProcessor(string name, Statuses status, bool requireSourceExists = false, bool createResultFile = true, bool throws = false, bool waitsForCancel = false)
             {
                 Name = name;
                 _status = status;
                 _createResultFile = createResultFile;
                 _throws = throws;
+                _waitsForCancel = waitsForCancel;
                 RequireSourceExists = requireSourceExists;
             }
 
@@ -183,6 +228,8 @@ namespace prirenix.Tests
                 await Task.Yield();
                 if (_throws)
                     throw new IOException("The disk is gone.");
+                if (_waitsForCancel)
+                    await Task.Delay(Timeout.Infinite, cancellationToken);
 
                 var output = new FileInfo(Source.Product.FullName + "." + Name);
                 if (_createResultFile)
@@ -195,6 +242,20 @@ namespace prirenix.Tests
             protected override Task<Statuses> HandleProcessorCancellation() => Task.FromResult(Statuses.Canceled);
 
             protected override Task<Statuses> HandleProcessorCompletion() => Task.FromResult(Statuses.Completed);
+        }
+
+        /// <summary>
+        /// Holds each job queue build at its first job until Gate is set.
+        /// </summary>
+        private class GatedListEngine : DemoProductListEngine
+        {
+            public readonly ManualResetEventSlim Gate = new ManualResetEventSlim(true);
+
+            protected override AutomationProcessor<IAutomationProduct<FileInfo>> GetJobProcessor(IAutomationProduct<FileInfo> source)
+            {
+                Gate.Wait();
+                return base.GetJobProcessor(source);
+            }
         }
 
         private class StepEngine : FileProcessingEngineLegacy

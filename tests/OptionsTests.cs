@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using prirenix.Common.AutomationFramework;
 using prirenix.Common.Options;
 using prirenix.Common.Utilities;
@@ -41,6 +44,39 @@ namespace prirenix.Tests
         }
 
         [Fact]
+        public void LoadingAFileThatHoldsSomethingOtherThanOptionsIsRefused()
+        {
+            var file = new FileInfo(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+            try
+            {
+                using (var stream = File.Create(file.FullName))
+                    new BinaryFormatter().Serialize(stream, new Version(1, 2));
+
+                Assert.Throws<SerializationException>(() => OptionSet.Load(file));
+            }
+            finally
+            {
+                file.Delete();
+            }
+        }
+
+        [Fact]
+        public void ConfigChangedBelongsToEachOptionSetAndCanBeCleared()
+        {
+            var changed = new DemoFileProcessorOptions();
+            var untouched = new DemoFileProcessorOptions();
+
+            changed.BoolOption = true;
+
+            Assert.True(changed.ConfigChanged);
+            Assert.False(untouched.ConfigChanged);
+
+            changed.ConfigChanged = false;
+
+            Assert.False(changed.ConfigChanged);
+        }
+
+        [Fact]
         public void AutomationOptionsFindsASetByNameAndItsDeepCloneIsIndependent()
         {
             var options = new AutomationOptions();
@@ -66,14 +102,15 @@ namespace prirenix.Tests
             var options = new AutomationOptions();
             var held = new DemoFileProcessorOptions { Name = "Held" };
             options.Add(held);
-            string changed = null;
+            var changed = new List<string>();
             ListChangedType? listChange = null;
-            options.PropertyChanged += (sender, e) => changed = changed ?? e.PropertyName;
+            options.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
             options.ListChanged += (sender, e) => listChange = e.ListChangedType;
 
             held.BoolOption = true;
 
-            Assert.Equal("BoolOption", changed);
+            Assert.Contains("BoolOption", changed);
+            Assert.True(options.ConfigChanged);
             Assert.Equal(ListChangedType.ItemChanged, listChange);
         }
 

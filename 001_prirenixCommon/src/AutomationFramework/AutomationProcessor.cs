@@ -125,7 +125,7 @@ namespace prirenix.Common.AutomationFramework
 
             set
             {
-                if (!value && this.AutoRun)
+                if (value && this.AutoRun)
                 {
                     throw new InvalidOperationException("Manual Configuration cannot be enabled when AutoRunning.");
                 }
@@ -970,11 +970,12 @@ namespace prirenix.Common.AutomationFramework
                 var validatedResult = await this.ValidateProcessorResult(result);
                 runResult = this.ApplyProcessorResult(validatedResult);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 ClassLogger.Error("Processing Error: {0}: {1}", ex.GetType(), ex.Message);
                 ClassLogger.Debug(ex);
-                // Any other exception from Process or validation halts the processor.
+                // Any other exception from Process or validation halts the processor. A
+                // cancellation goes on to HandleProcessorProcessing, which turns it into Canceled.
                 runResult = AutomationStatuses.Halted;
             }
 

@@ -22,7 +22,7 @@ namespace prirenix.Common.AutomationFramework
     {
         static readonly Logger ClassLogger = LogManager.GetCurrentClassLogger();
 
-        readonly CancellationTokenSource _listBuildingCTS = new CancellationTokenSource();
+        CancellationTokenSource _listBuildingCTS = new CancellationTokenSource();
         TaskCompletionSource<bool> _listBuildingCompleted = new TaskCompletionSource<bool>();
 
         protected ListEngine()
@@ -295,8 +295,9 @@ namespace prirenix.Common.AutomationFramework
             // build's task rather than on an already completed one.
             JobQueueIsBuilding = true;
             _listBuildingCompleted = new TaskCompletionSource<bool>();
-            // The token is read once here; a later Cancel on the shared source still reaches this
-            // build through it, which is how a newer call stops an older one.
+            // Each build takes a fresh source, so a Cancel from a newer call stops only the build
+            // that was running and never reaches the builds after it.
+            _listBuildingCTS = new CancellationTokenSource();
             var cancelToken = _listBuildingCTS.Token; //grab the token now before it gets turned off somewhere in a long running method below.
 
             try

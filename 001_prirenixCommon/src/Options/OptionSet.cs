@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using prirenix.Common.Annotations;
+using prirenix.Common.Utilities;
 using NLog;
 
 namespace prirenix.Common.Options
@@ -53,7 +54,7 @@ namespace prirenix.Common.Options
         #region ConfigChanged
 
         [NonSerialized]
-        private static bool _configChanged;
+        private bool _configChanged;
 
         public virtual bool ConfigChanged
         {
@@ -98,7 +99,7 @@ namespace prirenix.Common.Options
             {
                 using (var stream = File.OpenRead(loadFile.FullName))
                 {
-                    var formatter = new BinaryFormatter();
+                    var formatter = new BinaryFormatter { Binder = new OptionSetBinder() };
                     return (OptionSet) formatter.Deserialize(stream);
                 }
             }
@@ -135,8 +136,33 @@ namespace prirenix.Common.Options
 
         private void OptionSet_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (ReferenceEquals(sender, this))
+            if (ReferenceEquals(sender, this) && e.PropertyName != nameof(ConfigChanged))
                 ConfigChanged = true;
+        }
+
+        /// <summary>
+        /// Lets a loaded file make only the types that option sets are saved with: option sets,
+        /// their lists and arrays, working directories, primitives, strings and enums.
+        /// </summary>
+        private sealed class OptionSetBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (!IsOptionsType(type))
+                    throw new SerializationException(string.Format("An options file cannot hold the type: {0}", type));
+                return type;
+            }
+
+            private static bool IsOptionsType(Type type)
+            {
+                if (type.IsArray)
+                    return IsOptionsType(type.GetElementType());
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    return IsOptionsType(type.GetGenericArguments()[0]);
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(OptionSet).IsAssignableFrom(type)
+                       || type == typeof(WorkingDirectory) || type == typeof(DirectoryInfo);
+            }
         }
     }
 }

@@ -36,30 +36,32 @@ namespace prirenix.Common.Utilities
             // The quotes keep a path containing spaces as a single IMPORT argument.
             var startInfo = new ProcessStartInfo { FileName = "reg.exe", Arguments = arguments, WindowStyle = ProcessWindowStyle.Minimized };
 
-            var process = Process.Start(startInfo);
-            if (process == null)
+            using (var process = Process.Start(startInfo))
             {
-                throw new InvalidOperationException("Unable to launch Reg.exe");
-            }
+                if (process == null)
+                {
+                    throw new InvalidOperationException("Unable to launch Reg.exe");
+                }
 
-            var isExited = process.WaitForExit(60 * 1000); //wait 1 minute for exit
-            // HasExited is checked again because the process may end just after the 60 * 1000 ms
-            // wait times out.
-            if (!isExited && !process.HasExited)
-            {
-                process.Kill();
-                ClassLogger.Error("Reg.exe did not exit in the expected amount of time.");
-                return false;
-            }
+                var isExited = process.WaitForExit(60 * 1000); //wait 1 minute for exit
+                // HasExited is checked again because the process may end just after the 60 * 1000 ms
+                // wait times out.
+                if (!isExited && !process.HasExited)
+                {
+                    process.Kill();
+                    ClassLogger.Error("Reg.exe did not exit in the expected amount of time.");
+                    return false;
+                }
 
-            // Any non-zero exit code counts as a failed import.
-            if (process.ExitCode != 0)
-            {
-                ClassLogger.Error("Reg.exe returned a non-zero Exit Code: " + process.ExitCode);
-                return false;
-            }
+                // Any non-zero exit code counts as a failed import.
+                if (process.ExitCode != 0)
+                {
+                    ClassLogger.Error("Reg.exe returned a non-zero Exit Code: " + process.ExitCode);
+                    return false;
+                }
 
-            return true;
+                return true;
+            }
         }
 
         /// <summary>
