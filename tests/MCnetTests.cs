@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using MCnet;
+using MCnet.Legacy;
 using MediaCenter;
 using Xunit;
 
@@ -17,6 +18,14 @@ namespace prirenix.Tests
             Assert.Contains("Attempting to connect to running instance of MC.", run.Output);
             Assert.Contains("System.NotImplementedException", run.Output);
             Assert.Contains("MCnet.COM.MCComConnector.GetRunningMC", run.Output);
+        }
+
+        [Fact]
+        public void TurningDiskDeletionOffKeepsRemovingFilesThatExist()
+        {
+            var remover = new FileRemover { RemoveFilesThatExist = true, DeleteFilesFromDisk = false };
+
+            Assert.True(remover.RemoveFilesThatExist);
         }
 
         [Fact]

@@ -122,8 +122,9 @@ namespace MCnet.COM
             }
             catch (Exception ex)
             {
-                // Only "not running" leads to a launch. A bad COM registration becomes
-                // InvalidOperationException, and any other error propagates unchanged.
+                // Only "not running" leads to a launch, which the timer still bounds. A bad COM
+                // registration becomes InvalidOperationException, and any other error propagates
+                // unchanged; both stop the timer first.
                 switch (ex.HResult)
                 {
                     case -2147221021: /* MK_E_UNAVAILABLE  No instance of MC is open, fall through to launch MC from a fresh state. */
@@ -131,8 +132,10 @@ namespace MCnet.COM
                         mediaCenter = LaunchMC();
                         break;
                     case -2147221005: /* CO_E_CLASSSTRING  Indicates that someone's broken the registry. */
+                        ConnectionTimer.Enabled = false;
                         throw new InvalidOperationException("MC isn't registered properly in COM.  Reinstall the current version of Media Center.", ex);
                     default:
+                        ConnectionTimer.Enabled = false;
                         throw;
                 }
             }
@@ -150,6 +153,7 @@ namespace MCnet.COM
                 return;
             }
 
+            ConnectionTimer.Elapsed -= ThrowConnectionTimedOut;
             ConnectionTimer.Elapsed += ThrowConnectionTimedOut;
             ConnectionTimer.AutoReset = false;
             // Fires once after ConnectionTimeout milliseconds, because AutoReset is false.

@@ -17,8 +17,8 @@ namespace MCnet.Legacy
     public class FileRemover
     {
         /// <summary>
-        /// Backing field. Set only through DeleteFilesFromDisk, which keeps it in step with
-        /// RemoveFilesThatExist.
+        /// Backing field. Set only through DeleteFilesFromDisk, which turns RemoveFilesThatExist on
+        /// along with it.
         /// </summary>
         private bool _deleteFilesFromDisk;
 
@@ -46,9 +46,8 @@ namespace MCnet.Legacy
             get => this._deleteFilesFromDisk;
             set
             {
-                // Enabling disk deletion also forces RemoveFilesThatExist on. Disabling it forces
-                // RemoveFilesThatExist off too, so the order in which the two properties are set
-                // matters.
+                // Enabling disk deletion also forces RemoveFilesThatExist on. Disabling it leaves
+                // RemoveFilesThatExist as it was.
                 if (value)
                 {
                     this.RemoveFilesThatExist = true;
@@ -56,7 +55,6 @@ namespace MCnet.Legacy
                 }
                 else
                 {
-                    this.RemoveFilesThatExist = false;
                     this._deleteFilesFromDisk = false;
                 }
             }
@@ -343,11 +341,11 @@ namespace MCnet.Legacy
                 }
                 catch (Exception ex)
                 {
-                    // If filesystem doesn't have access, fail this entry.
-                    if (ex is System.Security.SecurityException || ex is UnauthorizedAccessException)
+                    // If filesystem doesn't have access, or the file is in use, fail this entry.
+                    if (ex is System.Security.SecurityException || ex is UnauthorizedAccessException || ex is IOException)
                     {
                         SimpleLogger.Instance.Error("   File Deletion failed: " + ex.Message);
-                        // Stops at the first access failure. Files earlier in the list stay
+                        // Stops at the first such failure. Files earlier in the list stay
                         // deleted and the rest are left in place.
                         return Statuses.Failed;
                     }
