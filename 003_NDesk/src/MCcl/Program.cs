@@ -102,7 +102,7 @@ namespace MCcl
 
 			// Saved even after an invalid override, since RunLauncher only returns in that case.
 			Program.Options.Save();
-			return Program.ExitTypes.Normal;
+			return Program.ExitType;
 		}
 
 		private static void ParseCommandLine()
@@ -175,6 +175,7 @@ namespace MCcl
 				else
 				{
 					MessageBox.Show(String.Format("The provided override Version ({0}) is invalid. MCcl will exit.", Program._overrideVersion), "MCcl Error!", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					Program.ExitType = Program.ExitTypes.Failed;
 					return;
 				}
 			}
