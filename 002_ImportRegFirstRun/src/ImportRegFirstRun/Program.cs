@@ -223,8 +223,8 @@ namespace ImportRegFirstRun {
                 return false;
             }
 
-            // Exact, case-sensitive comparison: "Settings.REG" is rejected.
-            if (Path.GetExtension(filename) != ".reg") {
+            // The extension is compared without regard to case, so "Settings.REG" is accepted.
+            if (!string.Equals(Path.GetExtension(filename), ".reg", StringComparison.OrdinalIgnoreCase)) {
                 SimpleLogger.Instance.Fatal(string.Format("The filename provided is not a Reg file: {0}", Path.GetFileName(filename)));
                 return false;
             }
