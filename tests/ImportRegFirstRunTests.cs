@@ -5,7 +5,7 @@ namespace prirenix.Tests
 {
     public class ImportRegFirstRunTests
     {
-        private const string Program = "002_ImportRegFirstRun/bin/Debug/net48/ImportRegFirstRun.exe";
+        private const string Program = "ImportRegFirstRun/bin/Debug/net48/ImportRegFirstRun.exe";
 
         private static string WriteFile(ProgramRun user, string name, string text)
         {

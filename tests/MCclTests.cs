@@ -10,7 +10,7 @@ namespace prirenix.Tests
         [Fact]
         public void AVersionAndExtraArgumentsReachTheLauncherWithSpacedArgumentsQuoted()
         {
-            var run = new ProgramRun().Run("003_NDesk/bin/Debug/net48/MCcl.exe", "--version=28", "/MediaServer", "\"two words\"");
+            var run = new ProgramRun().Run("MCcl/bin/Debug/net48/MCcl.exe", "--version=28", "/MediaServer", "\"two words\"");
 
             Assert.Equal(0, run.ExitCode);
             Assert.Contains("MC28.exe received: /MediaServer \"two words\"", run.Output);
