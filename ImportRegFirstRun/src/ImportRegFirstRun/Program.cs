@@ -167,9 +167,9 @@ namespace ImportRegFirstRun {
 
             if (showHelp) {
                 ShowHelp(options);
-                // Exits with 1, the same code as Cancelled, and skips the rest of the run and the
-                // Main handler.
-                Environment.Exit(1);
+                // Exits with the Cancelled code and skips the rest of the run and the Main
+                // handler.
+                Environment.Exit((int) ExitTypes.Cancelled);
             }
 
             // Anything the option set did not consume is treated as an error rather than silently

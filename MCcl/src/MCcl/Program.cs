@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using prirenix.Utilities.Controls;
 using MCnet.COM;
-using MCnet;
 using System.Globalization;
 
 namespace MCcl
@@ -139,9 +138,9 @@ namespace MCcl
 			if (showHelp)
 			{
 				Program.ShowHelp(p);
-				// Exits with code 1 (Cancelled) directly, so options are not saved and the
+				// Exits with the Cancelled code directly, so options are not saved and the
 				// launcher does not run after help.
-				Environment.Exit(1);
+				Environment.Exit((int)Program.ExitTypes.Cancelled);
 			}
 
 			if (launcherArgs != null && launcherArgs.Count > 0)
@@ -210,8 +209,8 @@ namespace MCcl
 			// Connects to the running application over COM and keeps only the major version
 			// number.
 			var netmc = new MCCom();
-			((MC)netmc).Connect();
-			return ((MC)netmc).Version.Major;
+			netmc.Connect();
+			return netmc.Version.Major;
 		}
 
 		private static void ShowHelp(OptionSet p)

@@ -44,11 +44,7 @@ namespace MCnet.COM
         {
             // The connection can block while MC launches, so it runs on a thread-pool thread to
             // keep the caller free.
-            Task<bool> task = Task.Run(() => MCComConnector.Connect());
-
-            bool success = await task;
-
-            if (success)
+            if (await Task.Run(() => MCComConnector.Connect()))
             {
                 this.HasConnected = true;
             }

@@ -252,7 +252,7 @@ namespace MCnet.COM
             // Raises only if no instance was obtained by the time the timer fires.
             if (_instance == null)
             {
-                throw new InvalidOperationException($"MC failed to load within timeout: {TimeSpanUtil.ConvertMillisecondsToSeconds((double)ConnectionTimeout)} seconds.");
+                throw new InvalidOperationException($"MC failed to load within timeout: {TimeSpanUtil.ConvertMillisecondsToSeconds(ConnectionTimeout)} seconds.");
             }
         }
     }

@@ -351,7 +351,7 @@ namespace prirenix.Common.AutomationFramework
         /// </summary>
         private async void AutomationProcessor_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (sender == (object)this && (this.Status != AutomationStatuses.Halted || e.PropertyName == "HasFinished"))
+            if (sender == this && (this.Status != AutomationStatuses.Halted || e.PropertyName == "HasFinished"))
             {
                 switch (e.PropertyName)
                 {

@@ -139,10 +139,8 @@ namespace prirenix.Common.AutomationFramework
             // ArgumentNullException with its own message.
             if (creatorProcessor != null && creatorProcessor.Options != null)
             {
-                var output = new FileProduct()
+                return new FileProduct
                 { CreatorProcessor = creatorProcessor, Product = product, Options = creatorProcessor.Options };
-
-                return output;
             }
             if (creatorProcessor == null)
                 throw new ArgumentNullException("creatorProcessor", "The Creator Processor cannot be null.");

@@ -62,7 +62,7 @@ namespace prirenix.Common.AutomationFramework
         protected override async Task<AutomationStatuses> HandleProcessorFailure()
         {
             _logger.Error("{0} HandleProcessorFailure reached.", Name);
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
             StatusMessage = "Failure reason: blah blah blah.";
             _logger.Info("Fake Cleaning up for 2 seconds...");
             await Task.Delay(2000);
@@ -74,7 +74,7 @@ namespace prirenix.Common.AutomationFramework
         protected override async Task<AutomationStatuses> HandleProcessorCancellation()
         {
             _logger.Warn("{0} HandleProcessorCancellation() reached.", Name);
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
             _logger.Info("{0} Fake Cleaning up for 2 seconds...", Name);
             await Task.Delay(2000);
             ProgressPercentage = 0;
@@ -85,7 +85,7 @@ namespace prirenix.Common.AutomationFramework
         protected override async Task<bool> Initialize()
         {
             _logger.Debug("{0} Initialize() reached.", Name);
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
             _logger.Info("Fake Initializing for 4 seconds...");
             await Task.Delay(4000);
             return await base.Initialize();
@@ -94,7 +94,7 @@ namespace prirenix.Common.AutomationFramework
         protected override async Task<AutomationStatuses> HandleProcessorCompletion()
         {
             _logger.Debug("{0} HandleProcessorCompletion() reached.", Name);
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
             if (ReferenceEquals(Result, Source))
             {
                 _logger.Error("They're the same object now.");
@@ -118,7 +118,7 @@ namespace prirenix.Common.AutomationFramework
         protected override async Task<AutomationProcessorResult<FileInfo>> ProcessFile(CancellationToken cancellationToken)
         {
             _logger.Debug("{0} GetProcessorResult() reached.", Name);
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
             _logger.Info("{0} Checking Source:", Name);
             _logger.Info("  File: {0}", Source.Product.FullName);
             _logger.Info("  CreatorProcessor.Name: {0}", Source.CreatorProcessor.Name);

@@ -60,7 +60,7 @@ namespace prirenix.Common.AutomationFramework
                     }
                     // Progress goes back to -1, the same value ProcessFile sets before work
                     // starts.
-                    ProgressPercentage = -1;
+                    ProgressPercentage = BusyPercentage;
                     ClassLogger.Debug("{0} JobQueue is empty. Current Job set to null.", Name);
                     SetProperty(ref _currentJob, null);
                     return;
@@ -110,7 +110,7 @@ namespace prirenix.Common.AutomationFramework
         {
             ClassLogger.Trace("{0} GetProcessorResult() reached.", Name);
 
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
             var result = new AutomationProcessorResult<FileInfo>() { ResultProduct = Source };
 
             ProgressPercentage = CalculateProgressPercentage();
@@ -205,7 +205,7 @@ namespace prirenix.Common.AutomationFramework
             if (Status == AutomationStatuses.Completed)
                 completedProgressSteps += postProcessorProgressSteps;
 
-            return (int)Math.Round((((double)completedProgressSteps / (double)totalProgressSteps) * 100));
+            return (int)Math.Round((double)completedProgressSteps / totalProgressSteps * 100);
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace prirenix.Common.AutomationFramework
 					// reads the old job from CurrentJob to unsubscribe it.
 					SubscribeCurrentJobEvents(null);
 					SetProperty(ref _currentJob, null);
-					ProgressPercentage = -1;
+					ProgressPercentage = BusyPercentage;
 				}
 				else if (value == null)
 				{
@@ -89,8 +89,7 @@ namespace prirenix.Common.AutomationFramework
 
 		protected override async Task<bool> Initialize()
 		{
-			var initalized = await base.Initialize();
-			if (!initalized) return false;
+			if (!await base.Initialize()) return false;
 
 			await ResetCurrentJob();
 
@@ -200,8 +199,7 @@ namespace prirenix.Common.AutomationFramework
 
 		protected override bool ValidateProcessorReady()
 		{
-			var pReady = base.ValidateProcessorReady();
-			if (!pReady) return false;
+			if (!base.ValidateProcessorReady()) return false;
 
 			// With no current job yet, the first queued job is checked.
 			if (CurrentJob == null) CurrentJob = JobQueue[0];
@@ -210,15 +208,14 @@ namespace prirenix.Common.AutomationFramework
 
 		protected override async Task<IAutomationProcessorResult<object>> Process(CancellationToken cancellationToken)
 		{
-			var result = await ProcessEngine(cancellationToken);
-			return result;
+			return await ProcessEngine(cancellationToken);
 		}
 
 		private async Task<IAutomationProcessorResult<object>> ProcessEngine(CancellationToken cancellationToken)
 		{
 			ClassLogger.Trace("{0} ProcessingEngine.ProcessEngine() reached.", Name);
 
-			ProgressPercentage = -1;
+			ProgressPercentage = BusyPercentage;
 			if (JobQueueIsBuilding) await BuildJobQueue();
 			var result = GetProcessorResult(Source);
 			ProgressPercentage = CalculateProgressPercentage();

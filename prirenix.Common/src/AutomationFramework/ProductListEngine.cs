@@ -161,8 +161,7 @@ namespace prirenix.Common.AutomationFramework
 
         private static IAutomationProcessorResult<object> GetNewListProcessorResult(IAutomationProduct<IList<TProduct>> initialProduct)
         {
-            var newResult = new AutomationProcessorResult<IList<TProduct>>() { ResultProduct = initialProduct };
-            return newResult;
+            return new AutomationProcessorResult<IList<TProduct>> { ResultProduct = initialProduct };
         }
 
         /// <summary>
@@ -259,7 +258,7 @@ namespace prirenix.Common.AutomationFramework
         {
             ClassLogger.Trace("{0} ListProcessor.Process() reached.", Name);
             // A value of -1 marks progress as unknown until the first batch finishes.
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
 
             //Load the Job Queue if there's one needed (it needs to be concurrency safe)
             if (JobQueueIsBuilding)

@@ -78,9 +78,7 @@ namespace prirenix.Common.Utilities
 
                 // An assigned folder goes through the same create-and-check as the defaults, so
                 // this setter can create directories or throw.
-                var temp = GetWorkingInfo(value.FullName);
-
-                SetProperty(ref _info, temp, "Info");
+                SetProperty(ref _info, GetWorkingInfo(value.FullName), "Info");
             }
         }
 
@@ -123,8 +121,7 @@ namespace prirenix.Common.Utilities
 
         private DirectoryInfo GetWorkingInfo([NotNull] string path)
         {
-            var di = new DirectoryInfo(path);
-            return GetWorkingInfo(di);
+            return GetWorkingInfo(new DirectoryInfo(path));
         }
 
         private DirectoryInfo GetWorkingInfo([NotNull] DirectoryInfo info)

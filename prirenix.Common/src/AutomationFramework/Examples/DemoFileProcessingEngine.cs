@@ -37,7 +37,7 @@ namespace prirenix.Common.AutomationFramework.Examples
             // Class Logger
             ClassLogger.Error("{0} HandleProcessorFailure reached.", Name);
             // Reset Progress
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
 
             // Simulate Deletion
             ClassLogger.Info("Fake Cleaning up for 2 seconds...");
@@ -63,7 +63,7 @@ namespace prirenix.Common.AutomationFramework.Examples
             // Class Logger
             ClassLogger.Warn("{0} HandleProcessorCancellation() reached.", Name);
             // Reset Progress
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
 
             // Simulate Deletion
             ClassLogger.Info("{0} Fake Cleaning up for 4 seconds...", Name);
@@ -89,7 +89,7 @@ namespace prirenix.Common.AutomationFramework.Examples
             // Class Logger
             ClassLogger.Debug("{0} HandleProcessorCompletion() reached.", Name);
             // Reset Progress
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
 
             // Simulate Deletion
             ClassLogger.Info("Fake Cleaning up for 2 seconds...");

@@ -20,7 +20,7 @@ namespace prirenix.Common.AutomationFramework.Examples {
             ClassLogger.Error($"{Name} HandleProcessorFailure reached.");
             // -1 flags the progress as indeterminate while cleanup runs; it is replaced with the
             // computed value once the delay ends.
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
             ClassLogger.Info("Fake Cleaning up for 2 seconds...");
             await Task.Delay(2000);
             // Progress is recomputed here rather than set to 100, since only some items may have
@@ -32,7 +32,7 @@ namespace prirenix.Common.AutomationFramework.Examples {
 
         protected override async Task<AutomationProcessor.AutomationStatuses> HandleProcessorCancellation() {
             ClassLogger.Warn($"{Name} HandleProcessorCancellation() reached.");
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
             ClassLogger.Info($"{Name} Fake Cleaning up for 4 seconds...");
             // Cancellation waits 4000 ms, twice the delay used for failure and success.
             await Task.Delay(4000);
@@ -43,7 +43,7 @@ namespace prirenix.Common.AutomationFramework.Examples {
 
         protected override async Task<AutomationProcessor.AutomationStatuses> HandleProcessorCompletion() {
             ClassLogger.Debug($"{Name} HandleProcessorCompletion() reached.");
-            ProgressPercentage = -1;
+            ProgressPercentage = BusyPercentage;
             ClassLogger.Info("Fake Cleaning up for 2 seconds...");
             await Task.Delay(2000);
             ProgressPercentage = CalculateProgressPercentage();
@@ -53,12 +53,11 @@ namespace prirenix.Common.AutomationFramework.Examples {
 
         protected override AutomationProcessor<IAutomationProduct<FileInfo>> GetJobProcessor(IAutomationProduct<FileInfo> source) {
             // Each product gets its own processor, with its source set to that product.
-            var item = new DemoFileProcessor()
-                       {
-                           ConfigurationProperty = true,
-                           Source = source
-                       };
-            return item;
+            return new DemoFileProcessor
+                   {
+                       ConfigurationProperty = true,
+                       Source = source
+                   };
         }
     }
 }
