@@ -175,15 +175,15 @@ namespace MCnet.Legacy
                     return Statuses.Unprocessed;
                 }
 
-                Statuses runCycle = RemoveFile(mcFile);
+                Statuses fileStatus = RemoveFile(mcFile);
 
                 // RemoveFile reports a skip as Unprocessed, so that value is counted as skipped
                 // here, not as an error.
-                if (runCycle == Statuses.Completed)
+                if (fileStatus == Statuses.Completed)
                 {
                     this.FilesProcessed += 1;
                 }
-                else if (runCycle == Statuses.Unprocessed)
+                else if (fileStatus == Statuses.Unprocessed)
                 {
                     this.FilesSkipped += 1;
                 }

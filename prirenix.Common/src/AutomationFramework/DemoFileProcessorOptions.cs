@@ -8,24 +8,24 @@ namespace prirenix.Common.AutomationFramework
     {
         #region BoolOption
 
-        private bool _boolOption2;
+        private bool _boolOption;
 
         public bool BoolOption
         {
-            get { return _boolOption2; }
-            set { SetOptionsProperty(ref _boolOption2, value); }
+            get { return _boolOption; }
+            set { SetOptionsProperty(ref _boolOption, value); }
         }
 
         #endregion //BoolOption
 
         #region IntOption
 
-        private int _intOption2;
+        private int _intOption;
 
         public int IntOption
         {
-            get { return _intOption2; }
-            set { SetOptionsProperty(ref _intOption2, value); }
+            get { return _intOption; }
+            set { SetOptionsProperty(ref _intOption, value); }
         }
 
         #endregion //IntOption

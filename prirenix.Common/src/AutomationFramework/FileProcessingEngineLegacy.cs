@@ -280,7 +280,7 @@ namespace prirenix.Common.AutomationFramework
                 case "Status":
                     try
                     {
-                        await MarkCurrentJobReady();
+                        await CheckCurrentJobReady();
                     }
                     catch (Exception ex)
                     {
@@ -297,7 +297,7 @@ namespace prirenix.Common.AutomationFramework
         /// Configuration resumes only when the engine is waiting in Configuring, the current job
         /// has become Ready, and the engine has initialized and not yet finished.
         /// </summary>
-        private async Task MarkCurrentJobReady()
+        private async Task CheckCurrentJobReady()
         {
             if (Status != AutomationStatuses.Configuring
                 || CurrentJob.Status != AutomationStatuses.Ready

@@ -304,9 +304,9 @@ namespace prirenix.Common.AutomationFramework
             {
                 // Detaching the handler from the current list before CreateJobs replaces it keeps
                 // the old list's changes from still calling this engine.
-                var inotify = Jobs() as IBindingList;   //Unsubscribe from the binding list if we are pushing a different one onto ourselves.
-                if (inotify != null)
-                    UnsubscribeFromJobQueue(inotify);
+                var oldJobQueue = Jobs() as IBindingList;   //Unsubscribe from the binding list if we are pushing a different one onto ourselves.
+                if (oldJobQueue != null)
+                    UnsubscribeFromJobQueue(oldJobQueue);
 
                 if (!ValidateSource(Source))
                 {

@@ -48,19 +48,19 @@ namespace prirenix.Common.Utilities
                     return _info;
                 }
 
-                string tempTop;
+                string topLevelPath;
                 // With no top-level name the path is ApplicationData\App. With "Tools" it is
                 // ApplicationData\Tools\App, where App is the entry assembly name.
                 if (string.IsNullOrEmpty(TopLevelWorkingFolderName))
                 {
-                    tempTop = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                    topLevelPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 }
                 else
                 {
-                    tempTop = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), TopLevelWorkingFolderName);
+                    topLevelPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), TopLevelWorkingFolderName);
                 }
 
-                var workingPath = Path.Combine(tempTop, Assembly.GetEntryAssembly().GetName().Name);
+                var workingPath = Path.Combine(topLevelPath, Assembly.GetEntryAssembly().GetName().Name);
                 SetProperty(ref _info, GetWorkingInfo(workingPath), "Info");
                 return _info;
             }
